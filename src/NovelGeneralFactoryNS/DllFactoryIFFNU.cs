@@ -19,7 +19,6 @@ using ShareLibraryWPF;
 using NovelQCGeneralControl;
 
 using AlgorithCSWrapper;
-using DicomFileAPI;
 using DicomInfoManageUnit;
 using System.Security.Cryptography;
 using NovelPathHelper;
