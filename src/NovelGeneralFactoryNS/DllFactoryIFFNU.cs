@@ -293,6 +293,8 @@ namespace NovelQCIntrinsicFloodFieldNonUniformityActivityNS
             String strCFOVParFilePath = "";
             String strUFOVParFilePath = "";
 
+            m_iffnuResults.dtQC = DateTime.Now;
+
             if (!PrepareParam(ref m_iffnuParam, ref strCFOVParFilePath, ref strUFOVParFilePath))
                 return false;
 
