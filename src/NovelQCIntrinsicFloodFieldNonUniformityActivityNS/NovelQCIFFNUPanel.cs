@@ -164,6 +164,7 @@ namespace NovelQCIntrinsicFloodFieldNonUniformityActivityNS
                         string value = activity.OriImageInstList[i].GetDICOMTagValue<string>(tagParamPair.tag, "");
                         if (value != null)
                         {
+                            qciffunDets[i].QCValueTable.SetValueData(tagParamPair.param, value);
                         }
                     }
                 }
