@@ -13,7 +13,7 @@ namespace NovelImageObjectNS
 
         // The nine NM frame vectors: energy window, detector, phase, rotation, R-R interval, time
         // slot, slice, angular view, time slice.
-        public int[] FrameVectors { get; }
+        internal int[] FrameVectors { get; }
 
         public NovelFrame(int[] frameVectors, Array pixelData)
         {

@@ -21,8 +21,6 @@ namespace NovelProtocolInterface
 
         // Runs the steps in order from the current one to the last.
         int RunProcessingSteps();
-
-        int OnCustomPanelCommand(string strCommandID, object value);
     }
 
     public interface INovelActivityDisplayWidget
