@@ -390,7 +390,7 @@ namespace NovelQCIntrinsicFloodFieldNonUniformityActivityNS
 
         /// <summary>
         /// Builds the data and parameter file names from a millisecond timestamp, so repeated runs
-        /// get fresh files. Fails only when no input image is set.
+        /// get fresh files. Fails when no input image is set or a .par file cannot be written.
         /// </summary>
         public bool PrepareParam(ref IFFNUParam param, ref String strCFOVParFilePath, ref String strUFOVParFilePath)
         {
@@ -424,14 +424,16 @@ namespace NovelQCIntrinsicFloodFieldNonUniformityActivityNS
             strCFOVParFilePath = strDataPath + strDownTime + "CFOV.par";
 
             //先写CFOV对应的文件
-            IFFNUParam_InputFile.SaveIffnu_InputFile(strCFOVParFilePath, param);
+            if (!IFFNUParam_InputFile.SaveIffnu_InputFile(strCFOVParFilePath, param))
+                return false;
 
             IFFNUParam cloneParam = new IFFNUParam();
             // This assigns the same object, not a copy, so nOutputSelection on param itself
             // becomes 1 after the UFOV file is written.
             cloneParam = param;
             cloneParam.nOutputSelection = 1;
-            IFFNUParam_InputFile.SaveIffnu_InputFile(strUFOVParFilePath, cloneParam);
+            if (!IFFNUParam_InputFile.SaveIffnu_InputFile(strUFOVParFilePath, cloneParam))
+                return false;
 
 
             return true;
