@@ -34,8 +34,7 @@ namespace NovelGeneralFactoryNS
         {
             // Entry point for dynamic loading: the host creates this class by reflection and asks
             // it for the creator that builds the activity.
-            NovelQCIntrinsicFloodFieldNonUniformityActivityNS.NovelGFCreator newFactory = new NovelQCIntrinsicFloodFieldNonUniformityActivityNS.NovelGFCreator();
-            return newFactory;
+            return new NovelQCIntrinsicFloodFieldNonUniformityActivityNS.NovelGFCreator();
         }
 
     }
@@ -262,9 +261,7 @@ namespace NovelQCIntrinsicFloodFieldNonUniformityActivityNS
         {
             Debug.WriteLine("IFFNUProcessUnit Begin");
 
-            String strAlgorth = st_AlgorithType.strAlgorith;
-
-            m_Algorithm = AlgorithWrapper.InitAlgorith(strAlgorth, "", st_AlgorithType.strDllName);
+            m_Algorithm = AlgorithWrapper.InitAlgorith(st_AlgorithType.strAlgorith, "", st_AlgorithType.strDllName);
 
             Debug.WriteLine("IFFNUProcessUnit end");
 
@@ -272,7 +269,7 @@ namespace NovelQCIntrinsicFloodFieldNonUniformityActivityNS
 
         public void Release()
         {
-            bool bFlag = AlgorithWrapper.UnloadAlgorith(m_Algorithm);
+            AlgorithWrapper.UnloadAlgorith(m_Algorithm);
             m_Algorithm = IntPtr.Zero;
         }
 
@@ -310,10 +307,9 @@ namespace NovelQCIntrinsicFloodFieldNonUniformityActivityNS
         private Boolean CalculateCFOV(String strParFilePath)
         {
             //开始执行
-            String strTempParameterFile = strParFilePath;
             // Each run overwrites the shared output buffer, so the results must be copied before
             // the next call.
-            int nRetCode = AlgorithWrapper.Calculate(m_Algorithm, strTempParameterFile, "", 0);
+            int nRetCode = AlgorithWrapper.Calculate(m_Algorithm, strParFilePath, "", 0);
 
             if (nRetCode != st_AlgorithType.nFinshCode)
             {
@@ -352,8 +348,7 @@ namespace NovelQCIntrinsicFloodFieldNonUniformityActivityNS
         private Boolean CalculateUFOV(String strParFilePath)
         {
             //开始执行
-            String strTempParameterFile = strParFilePath;
-            int nRetCode = AlgorithWrapper.Calculate(m_Algorithm, strTempParameterFile, "", 0);
+            int nRetCode = AlgorithWrapper.Calculate(m_Algorithm, strParFilePath, "", 0);
 
             if (nRetCode != st_AlgorithType.nFinshCode)
             {
@@ -427,12 +422,9 @@ namespace NovelQCIntrinsicFloodFieldNonUniformityActivityNS
             if (!IFFNUParam_InputFile.SaveIffnu_InputFile(strCFOVParFilePath, param))
                 return false;
 
-            IFFNUParam cloneParam = new IFFNUParam();
-            // This assigns the same object, not a copy, so nOutputSelection on param itself
-            // becomes 1 after the UFOV file is written.
-            cloneParam = param;
-            cloneParam.nOutputSelection = 1;
-            if (!IFFNUParam_InputFile.SaveIffnu_InputFile(strUFOVParFilePath, cloneParam))
+            // Only nOutputSelection differs in the UFOV file; param keeps the value 1 afterwards.
+            param.nOutputSelection = 1;
+            if (!IFFNUParam_InputFile.SaveIffnu_InputFile(strUFOVParFilePath, param))
                 return false;
 
 
@@ -450,7 +442,7 @@ namespace NovelQCIntrinsicFloodFieldNonUniformityActivityNS
                 return false;
             }
 
-            System.Collections.Generic.List<NMDetectorItem> listDetectorInfoSQ = inst.nMDetectorModule.listDetectorInfoSQ;
+            List<NMDetectorItem> listDetectorInfoSQ = inst.nMDetectorModule.listDetectorInfoSQ;
 
           
             int nDetectorSN = m_nDetNum;  //这里指定的探测器是从1开始的
@@ -470,8 +462,7 @@ namespace NovelQCIntrinsicFloodFieldNonUniformityActivityNS
             // e.g. 2048 x 2048 x 2 frames = 8,388,608 pixels, written as 16 MiB.
             int nDataCnt = Convert.ToInt32(wRow * wCol * lFrameNumber);
 
-            System.Collections.Generic.
-                List<NovelFrame> novelFramelist = inst.GetFrame_NM(-1, nDetectorSN, -1, -1, -1, -1, -1, -1, -1);
+            List<NovelFrame> novelFramelist = inst.GetFrame_NM(-1, nDetectorSN, -1, -1, -1, -1, -1, -1, -1);
 
             if ((null == novelFramelist) || 0 == novelFramelist.Count)
             {
@@ -536,8 +527,7 @@ namespace NovelQCIntrinsicFloodFieldNonUniformityActivityNS
             switch (strClassName)
             {
                 case "NovelQCIntrinsicFloodFieldNonUniformityActivity":
-                    NovelQCIntrinsicFloodFieldNonUniformityActivity obj = new NovelQCIntrinsicFloodFieldNonUniformityActivity();
-                    objRet = obj;
+                    objRet = new NovelQCIntrinsicFloodFieldNonUniformityActivity();
                     break;
                 default:
                     break;
