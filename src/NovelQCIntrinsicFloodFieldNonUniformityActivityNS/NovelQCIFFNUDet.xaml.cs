@@ -76,7 +76,7 @@ namespace NovelQCIntrinsicFloodFieldNonUniformityActivityNS
             {
                 // Ticking or unticking a head restarts the calculation step with the new
                 // selection.
-                activity.OnCustomPanelCommand("ReCalc",null);
+                activity.OnCustomPanelCommand(NovelQCIntrinsicFloodFieldNonUniformityActivity.ActivityCommandDefine.ReCalc_Command, null);
             }
         }
 

@@ -89,17 +89,17 @@ namespace NovelQCIntrinsicFloodFieldNonUniformityActivityNS
         {
             switch (updateContent)
             {
-                case "Update_Image":
+                case NovelQCIntrinsicFloodFieldNonUniformityActivity.ActivityCommandDefine.UpdateImage:
                     LoadImage();
                     UpdateAcqParamTable();
                     break;
-                case "Update_QCResult":
+                case NovelQCIntrinsicFloodFieldNonUniformityActivity.ActivityCommandDefine.UpdateQCResult:
                     UpdateQCResult();
                     break;
-                case "Update_Det1QCResult":
+                case NovelQCIntrinsicFloodFieldNonUniformityActivity.ActivityCommandDefine.UpdateDet1QCResult:
                     UpdateDet1QCResults();
                     break;
-                case "Update_Det2QCResult":
+                case NovelQCIntrinsicFloodFieldNonUniformityActivity.ActivityCommandDefine.UpdateDet2QCResult:
                     UpdateDet2QCResults();
                     break;
                 default:
