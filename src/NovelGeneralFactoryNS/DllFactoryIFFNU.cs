@@ -147,7 +147,7 @@ namespace NovelQCIntrinsicFloodFieldNonUniformityActivityNS
                         String strLine = "";
                         while (!sr.EndOfStream)
                         {
-                            Boolean bWrited = false;
+                            Boolean bWritten = false;
                             strLine = sr.ReadLine();
                             String strRef = strLine.Trim(' ');
 
@@ -158,7 +158,7 @@ namespace NovelQCIntrinsicFloodFieldNonUniformityActivityNS
 
                             if (-1 != nIndex)
                             {
-                                bWrited = true;
+                                bWritten = true;
 
                                 sw.Write(Iffnu_Setting_String[nIndex]);
                                 switch ((Iffnu_Setting)nIndex)
@@ -202,7 +202,7 @@ namespace NovelQCIntrinsicFloodFieldNonUniformityActivityNS
                             }
 
                             //其他不进行替换的字段原样写回文件
-                            if (!bWrited)
+                            if (!bWritten)
                             {
                                 sw.WriteLine(strLine);
                             }
@@ -238,7 +238,7 @@ namespace NovelQCIntrinsicFloodFieldNonUniformityActivityNS
     {
         public INovelActivity Activity { get; set; }
 
-        private int m_nDetNum = 1;            //探头个数 
+        private int m_nDetNum = 1;            //探头序号 从1开始 
 
         private NovelImageObjectNS.NovelInstance m_instInput = null;
 
@@ -397,9 +397,9 @@ namespace NovelQCIntrinsicFloodFieldNonUniformityActivityNS
             //创建存储计算相关的数据文件的目录
             String strDataPath = St_AlgorithType.GetParamPath();
 
-            String strDownTime = DateTime.Now.ToString("yyyyMMddHHmmssfff");
+            String strTimeStamp = DateTime.Now.ToString("yyyyMMddHHmmssfff");
 
-            String strInputDataFile = strDataPath + strDownTime + "Input.dat";
+            String strInputDataFile = strDataPath + strTimeStamp + "Input.dat";
 
             param.strRawFrameDataPath = strInputDataFile;
 
@@ -415,8 +415,8 @@ namespace NovelQCIntrinsicFloodFieldNonUniformityActivityNS
             param.nOutputSelection = 0;
           
             //参数文件
-            strUFOVParFilePath = strDataPath + strDownTime + "UFOV.par";
-            strCFOVParFilePath = strDataPath + strDownTime + "CFOV.par";
+            strUFOVParFilePath = strDataPath + strTimeStamp + "UFOV.par";
+            strCFOVParFilePath = strDataPath + strTimeStamp + "CFOV.par";
 
             //先写CFOV对应的文件
             if (!IFFNUParam_InputFile.SaveIffnu_InputFile(strCFOVParFilePath, param))
@@ -453,14 +453,14 @@ namespace NovelQCIntrinsicFloodFieldNonUniformityActivityNS
                 nDetectorSN = 1;
             }
 
-            ushort wRow = inst.Width;
-            ushort wCol = inst.Height;
+            ushort wWidth = inst.Width;
+            ushort wHeight = inst.Height;
             // The frames per detector assume the total frame count splits evenly across the
             // detectors; e.g. 4 frames and 2 detectors give 2 frames each.
             long lFrameNumber = inst.GetFrameCount() / listDetectorInfoSQ.Count;
 
             // e.g. 2048 x 2048 x 2 frames = 8,388,608 pixels, written as 16 MiB.
-            int nDataCnt = Convert.ToInt32(wRow * wCol * lFrameNumber);
+            int nDataCnt = Convert.ToInt32(wWidth * wHeight * lFrameNumber);
 
             List<NovelFrame> novelFramelist = inst.GetFrame_NM(-1, nDetectorSN, -1, -1, -1, -1, -1, -1, -1);
 
@@ -480,9 +480,9 @@ namespace NovelQCIntrinsicFloodFieldNonUniformityActivityNS
                     return false;
                 }
 
-                for (int j = 0; j < wRow * wCol; j++)
+                for (int j = 0; j < wWidth * wHeight; j++)
                 {
-                    arrData[i * wRow * wCol + j] = arrFrame[j];
+                    arrData[i * wWidth * wHeight + j] = arrFrame[j];
                 }
             }
 

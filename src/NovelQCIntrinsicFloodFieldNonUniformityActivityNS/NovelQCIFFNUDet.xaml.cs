@@ -115,29 +115,29 @@ namespace NovelQCIntrinsicFloodFieldNonUniformityActivityNS
         /// </summary>
         private void TrueFovChecked_Checked(object sender, RoutedEventArgs e)
         {
-          IsfalseHideFov(true);
-          IstrueHideFov(false);
+          HideFalseFovRows(true);
+          HideTrueFovRows(false);
         }
 
-        private void FalaseFovChecked_Checked(object sender, RoutedEventArgs e)
+        private void FalseFovChecked_Checked(object sender, RoutedEventArgs e)
         {
-            IsfalseHideFov(false);
-            IstrueHideFov(true);
+            HideFalseFovRows(false);
+            HideTrueFovRows(true);
         }
 
-        private void IstrueHideFov(bool _bHide)
+        private void HideTrueFovRows(bool bHide)
         {
-            QCValueTable.HideValueData("UFOV_INONU", _bHide);
-            QCValueTable.HideValueData("UFOV_DNONU", _bHide);
-            QCValueTable.HideValueData("CFOV_INONU", _bHide);
-            QCValueTable.HideValueData("CFOV_DNONU", _bHide);
+            QCValueTable.HideValueData("UFOV_INONU", bHide);
+            QCValueTable.HideValueData("UFOV_DNONU", bHide);
+            QCValueTable.HideValueData("CFOV_INONU", bHide);
+            QCValueTable.HideValueData("CFOV_DNONU", bHide);
         }
-        private void IsfalseHideFov(bool _bHide)
+        private void HideFalseFovRows(bool bHide)
         {
-            QCValueTable.HideValueData("TC_UFOV_INONU", _bHide);
-            QCValueTable.HideValueData("TC_UFOV_DNONU", _bHide);
-            QCValueTable.HideValueData("TC_CFOV_INONU", _bHide);
-            QCValueTable.HideValueData("TC_CFOV_DNONU", _bHide);
+            QCValueTable.HideValueData("TC_UFOV_INONU", bHide);
+            QCValueTable.HideValueData("TC_UFOV_DNONU", bHide);
+            QCValueTable.HideValueData("TC_CFOV_INONU", bHide);
+            QCValueTable.HideValueData("TC_CFOV_DNONU", bHide);
         }
     }
 }

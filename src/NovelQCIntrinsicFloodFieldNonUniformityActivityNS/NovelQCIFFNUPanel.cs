@@ -20,7 +20,7 @@ namespace NovelQCIntrinsicFloodFieldNonUniformityActivityNS
             InitializeComponent();
             this.QCIFFNUDet1Panel.DetectorName = "探测器1";
             this.QCIFFNUDet2Panel.DetectorName = "探测器2";
-            this.QCIFFNUDet1Panel.FalaseFovChecked.GroupName = "FovChecked";
+            this.QCIFFNUDet1Panel.FalseFovChecked.GroupName = "FovChecked";
             this.QCIFFNUDet1Panel.TrueFovChecked.GroupName = "FovChecked";
 
             // Both detectors start with TrueFovChecked selected.
@@ -142,12 +142,12 @@ namespace NovelQCIntrinsicFloodFieldNonUniformityActivityNS
                 return;
             }
 
-            NovelQCIFFNUDet[] qciffunDets =
+            NovelQCIFFNUDet[] qciffnuDets =
             {
                 QCIFFNUDet1Panel,QCIFFNUDet2Panel
             };
 
-            for (int i = 0; i < qciffunDets.Count(); i++)
+            for (int i = 0; i < qciffnuDets.Count(); i++)
             {
                 DicomTagParamPair[] tagParamPairs = new DicomTagParamPair[]
                 {
@@ -164,7 +164,7 @@ namespace NovelQCIntrinsicFloodFieldNonUniformityActivityNS
                         string value = activity.OriImageInstList[i].GetDICOMTagValue<string>(tagParamPair.tag, "");
                         if (value != null)
                         {
-                            qciffunDets[i].QCValueTable.SetValueData(tagParamPair.param, value);
+                            qciffnuDets[i].QCValueTable.SetValueData(tagParamPair.param, value);
                         }
                     }
                 }
@@ -178,16 +178,16 @@ namespace NovelQCIntrinsicFloodFieldNonUniformityActivityNS
                 return;
             }
 
-            NovelQCIFFNUDet[] qciffunDets = { QCIFFNUDet1Panel, QCIFFNUDet2Panel };
+            NovelQCIFFNUDet[] qciffnuDets = { QCIFFNUDet1Panel, QCIFFNUDet2Panel };
 
-            for (int i = 0; i < qciffunDets.Count(); i++)
+            for (int i = 0; i < qciffnuDets.Count(); i++)
             {
                 // Using i + 1 gives the first panel the label 1 and the second the label 2,
                 // matching the detector names set in the constructor.
-                qciffunDets[i].QCValueTable.SetValueData("DetectorName", "探测器" + (i + 1));
+                qciffnuDets[i].QCValueTable.SetValueData("DetectorName", "探测器" + (i + 1));
                 // This stamps local time at refresh in the current culture's format, not the
                 // acquisition time.
-                qciffunDets[i].QCValueTable.SetValueData("QCTime", DateTime.Now.ToString());
+                qciffnuDets[i].QCValueTable.SetValueData("QCTime", DateTime.Now.ToString());
             }
         }
 
