@@ -220,13 +220,11 @@ namespace NovelQCIntrinsicFloodFieldNonUniformityActivityNS
 
         private void UpdateProcessUnit()
         {
-            if (!(Activity is NovelQCIntrinsicFloodFieldNonUniformityActivity))
+            if (!(Activity is NovelQCIntrinsicFloodFieldNonUniformityActivity iffnuActivity))
             {
                 return;
             }
 
-            NovelQCIntrinsicFloodFieldNonUniformityActivity iffnuActivity =
-                (NovelQCIntrinsicFloodFieldNonUniformityActivity)Activity;
             QCIFFNUDet1Panel.CurrentProcessUnit = iffnuActivity.Det1IFFNUProcessUnit;
             QCIFFNUDet2Panel.CurrentProcessUnit = iffnuActivity.Det2IFFNUProcessUnit;
         }
